@@ -1,0 +1,9 @@
+public enum GameState
+{
+    Initializing,
+    Generating,
+    Playing,
+    Moving,
+    Eliminating,
+    Clear
+}

@@ -1,0 +1,7 @@
+public enum MoveDriection
+{
+    Up,
+    Down,
+    Left,
+    Right
+}
