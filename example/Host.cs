@@ -84,13 +84,14 @@ public class Host
     }
 
     /// <summary>
-    /// Presses the named button. Only an active, enabled button on an enabled canvas takes it.
+    /// Presses the named button. Only an active, enabled button on an enabled canvas, on a panel
+    /// in view, takes it.
     /// </summary>
     public List<string> Click(string name)
     {
         GameObject go = GameObject.Find(name);
         Button button = go == null ? null : go.GetComponent<Button>();
-        if (button == null || !button.enabled || !CanvasOf(go).enabled)
+        if (button == null || !button.enabled || !CanvasOf(go).enabled || OffScreen(go))
         {
             return new List<string> { "click " + name + ": not taken" };
         }
@@ -105,6 +106,22 @@ public class Host
     {
         EngineLoop.Broadcast("OnApplicationPause", true);
         return Run();
+    }
+
+    /// <summary>
+    /// A button on a panel that rests out of view (its animator in OutIdle) cannot be reached.
+    /// </summary>
+    static bool OffScreen(GameObject go)
+    {
+        for (Transform t = go.transform; t != null; t = t.parent)
+        {
+            Animator animator = t.GetComponent<Animator>();
+            if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("OutIdle"))
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     static Canvas CanvasOf(GameObject go)

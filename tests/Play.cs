@@ -33,6 +33,58 @@ static class Play
         Scenes.LoadPhrases();
     }
 
+    /// <summary>
+    /// The level scene on level id, for the player as the prefs now stand.
+    /// </summary>
+    public static Host Game(int id)
+    {
+        Level.level.Id = id;
+        return Scene("game");
+    }
+
+    /// <summary>
+    /// Swipes each move of a path (U, D, L, R); returns what the host reported.
+    /// </summary>
+    public static List<string> Moves(Host host, string moves)
+    {
+        List<string> report = new List<string>();
+        foreach (char move in moves)
+        {
+            report.AddRange(host.Swipe(new[] { "up", "down", "left", "right" }["UDLR".IndexOf(move)]));
+        }
+        return report;
+    }
+
+    /// <summary>
+    /// The board after the given moves on a fresh load of level id.
+    /// </summary>
+    public static List<string> BoardAfter(int id, string moves)
+    {
+        Host host = Game(id);
+        Moves(host, moves);
+        return host.Board();
+    }
+
+    public static string Text(string name)
+    {
+        return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+    }
+
+    public static string State(string name)
+    {
+        return GameObject.Find(name).GetComponent<Animator>().CurrentStateName;
+    }
+
+    public static bool Enabled(string button)
+    {
+        return GameObject.Find(button).GetComponent<UnityEngine.UI.Button>().enabled;
+    }
+
+    public static string Cell(Host host, int row, int col)
+    {
+        return host.Board()[row].Substring(col * 3, 3).Trim();
+    }
+
     public static Host Scene(string scene)
     {
         Host host = new Host();
