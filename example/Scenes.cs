@@ -200,9 +200,10 @@ public static class Scenes
         AddButton("RunButtonOnPopUI", clearPanel, manager, "RunUnlockedStepsButtonOnPopUI");
         AddButton("RestartButtonOnPopUI", clearPanel, manager, "RestartButtonOnPopUI");
         AddButton("NextButtonOnPopUI", clearPanel, manager, "NextLevelButtonOnPopUI");
+        // The clear panel's badges rest shown in ImageIdle and hidden in Idle.
         foreach (string name in new[] { "UnlockedStepsText", "ClearFrameImage", "AchieveClearImage", "GoalFrameImage", "AchieveGoalImage" })
         {
-            AddPanel(name, clearPanel, "ImageIdle");
+            AddPanel(name, clearPanel, "ImageIdle").GetComponent<Animator>().runtimeAnimatorController.Clip("Appear", "ImageIdle", 0.3f).Clip("Disappear", "Idle", 0.3f);
         }
         GameObject allGoals = AddPanel("AllGoalsAchievePanel", popCanvas, "OutIdle");
         manager.allGoalsAchieveDescriptionText = AddText("AllGoalsAchieveDescriptionText", allGoals);

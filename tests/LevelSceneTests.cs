@@ -91,9 +91,10 @@ public class LevelSceneTests
         Assert.Equal(4, PlayerPrefs.GetInt("CurrentProgressLevel"));
         Assert.Equal("2", Play.Text("BestStepCounter"));
         Assert.Equal("Idle", Play.State("ClearPanel"));
-        Assert.Equal("Idle", Play.State("AchieveClearImage"));
-        Assert.Equal("Idle", Play.State("AchieveGoalImage"));
-        Assert.Equal("Idle", Play.State("UnlockedStepsText"));
+        Assert.Equal("ImageIdle", Play.State("AchieveClearImage"));
+        Assert.Equal("Idle", Play.State("ClearFrameImage"));
+        Assert.Equal("ImageIdle", Play.State("AchieveGoalImage"));
+        Assert.Equal("ImageIdle", Play.State("UnlockedStepsText"));
         Assert.True(Play.Enabled("NextButtonOnPopUI"));
         Assert.NotNull(GameObject.Find("NextLevelButton"));
         Assert.Contains("sound Clear", report);
