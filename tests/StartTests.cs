@@ -46,4 +46,14 @@ public class StartTests
         Assert.Equal(Play.Board(Tutorial.tutorial.BluePrint), host.Board());
         Assert.Contains("event tutorial_begin", report);
     }
+
+    [Fact]
+    public void ExtraLevelsStartOnlyForALicensedPlayer()
+    {
+        Play.NewPlayer();
+        string prefs = System.IO.Path.GetTempFileName();
+        Assert.Equal(1, Program.Main(new[] { "--prefs", prefs, "game", "extra", "1" }));
+        Assert.True(PublicInfo.IsNormalLevel);
+        System.IO.File.Delete(prefs);
+    }
 }
