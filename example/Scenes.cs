@@ -110,6 +110,25 @@ public static class Scenes
     }
 
     /// <summary>
+    /// The board with its rows of six tiles, and the parents of the fixed and movable tile
+    /// objects.
+    /// </summary>
+    static void AddBoard(GameObject parent, int rows)
+    {
+        GameObject board = Add("Board", parent);
+        board.AddComponent<CanvasGroup>();
+        for (int row = 0; row < rows; row++)
+        {
+            for (int col = 0; col < 6; col++)
+            {
+                AddTile(board, row, col);
+            }
+        }
+        Add("FixedTileObjects", board);
+        Add("MovableTileObjects", board);
+    }
+
+    /// <summary>
     /// The singletons every scene holds: sound, the tile pool and its prefab.
     /// </summary>
     static void AddCommon()
@@ -163,17 +182,7 @@ public static class Scenes
         GameObject canvas = Add("Canvas", null);
         canvas.AddComponent<Canvas>();
         GameObject panel = AddPanel("Panel", canvas, "Intro");
-        GameObject board = Add("Board", panel);
-        board.AddComponent<CanvasGroup>();
-        for (int row = 0; row < 6; row++)
-        {
-            for (int col = 0; col < 6; col++)
-            {
-                AddTile(board, row, col);
-            }
-        }
-        Add("FixedTileObjects", board);
-        Add("MovableTileObjects", board);
+        AddBoard(panel, 6);
 
         LevelTitle title = Add("LevelTitle", panel).AddComponent<LevelTitle>();
         title.LevelTitleText = new[] { AddText("LevelNumberText", title.gameObject), AddText("LevelTitleText", title.gameObject) };
@@ -232,17 +241,7 @@ public static class Scenes
         canvas.AddComponent<Canvas>();
         GameObject panel = AddPanel("Panel", canvas, "Intro");
         GameObject mainField = AddPanel("MainField", panel, "Idle");
-        GameObject board = Add("Board", mainField);
-        board.AddComponent<CanvasGroup>();
-        for (int row = 0; row < 6; row++)
-        {
-            for (int col = 0; col < 6; col++)
-            {
-                AddTile(board, row, col);
-            }
-        }
-        Add("FixedTileObjects", board);
-        Add("MovableTileObjects", board);
+        AddBoard(mainField, 6);
         AddText("TutorialTitleText", panel).gameObject.AddComponent<LeanLocalizedText>();
         AddText("TutorialDescriptionText", mainField).gameObject.AddComponent<LeanLocalizedText>();
         AddText("GoalDescriptionText", AddPanel("GoalTutorial", panel, "OutIdle"));
@@ -275,13 +274,7 @@ public static class Scenes
         canvas.AddComponent<Canvas>();
         GameObject panel = AddPanel("Panel", canvas, "Idle");
         AddPanel("TitleText", panel, "Idle").AddComponent<Text>().text = "Title";
-        GameObject row = Add("Row", panel);
-        for (int col = 0; col < 6; col++)
-        {
-            AddTile(row, 0, col);
-        }
-        Add("FixedTileObjects", row);
-        Add("MovableTileObjects", row);
+        AddBoard(panel, 1);
         AddPanel("ClearChallengeTotalRatioText", panel, "Idle").AddComponent<Text>();
         AddPanel("ClearChallengeTotalRatioOfExtraLevel_01_Text", panel, "Idle").AddComponent<Text>();
 
