@@ -85,13 +85,13 @@ public class Host
 
     /// <summary>
     /// Presses the named button. Only an active, enabled button on an enabled canvas, on a panel
-    /// in view, takes it.
+    /// in view and not under its canvas's raised AirWallPanel, takes it.
     /// </summary>
     public List<string> Click(string name)
     {
         GameObject go = GameObject.Find(name);
         Button button = go == null ? null : go.GetComponent<Button>();
-        if (button == null || !button.enabled || !CanvasOf(go).enabled || OffScreen(go))
+        if (button == null || !button.enabled || !CanvasOf(go).enabled || OutOfReach(go))
         {
             return new List<string> { "click " + name + ": not taken" };
         }
@@ -109,14 +109,16 @@ public class Host
     }
 
     /// <summary>
-    /// A button on a panel that rests out of view (its animator in OutIdle) cannot be reached.
+    /// A button on a panel that rests out of view (its animator in OutIdle), or under the raised
+    /// AirWallPanel of its canvas, cannot be reached.
     /// </summary>
-    static bool OffScreen(GameObject go)
+    static bool OutOfReach(GameObject go)
     {
         for (Transform t = go.transform; t != null; t = t.parent)
         {
             Animator animator = t.GetComponent<Animator>();
-            if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("OutIdle"))
+            Transform wall = t.Find("AirWallPanel");
+            if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("OutIdle") || wall != null && wall.gameObject.activeSelf)
             {
                 return true;
             }

@@ -22,13 +22,19 @@ public class CoverTests
     public void LaterStartSwipesThePanelInWithoutTheDemo()
     {
         Play.NewPlayer();
-        PublicInfo.FirstLoadCover = false;
-        Host host = new Host();
-        List<string> report = host.Load("cover");
+        string prefs = System.IO.Path.GetTempFileName();
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter output = new System.IO.StringWriter();
+        System.Console.SetIn(new System.IO.StringReader("load cover\n"));
+        System.Console.SetOut(output);
+        Program.Main(new[] { "--prefs", prefs, "cover" });
+        System.Console.SetOut(console);
+        System.IO.File.Delete(prefs);
+        string report = output.ToString().Split("> load cover")[1];
 
         Assert.Equal("Idle", Play.State("Panel"));
         Assert.Equal("Idle", Play.State("MainPanel"));
-        Assert.Equal(GameState.Initializing, ((CoverManager)host.Manager).State);
+        Assert.Equal(GameState.Initializing, GameObject.Find("CoverManager").GetComponent<CoverManager>().State);
         Assert.DoesNotContain("sound Theme", report);
         Assert.DoesNotContain("ad banner", report);
     }

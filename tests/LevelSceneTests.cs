@@ -42,7 +42,7 @@ public class LevelSceneTests
     {
         Play.NewPlayer();
         Host host = Play.Game(3);
-        Play.Moves(host, "UR");
+        Play.Moves(host, "U");
 
         host.Click("RestartButton");
 
@@ -59,6 +59,7 @@ public class LevelSceneTests
         Assert.Null(GameObject.Find("NextLevelButton"));
 
         Play.Moves(host, Level.level.stepPath[0]);
+        host.Click("RestartButtonOnPopUI");
         host.Click("NextLevelButton");
 
         Assert.Equal(2, Level.level.Id);
@@ -125,6 +126,17 @@ public class LevelSceneTests
         Assert.Equal(4, Level.level.Id);
         Assert.Equal(Play.Board(Level.level.BluePrint), host.Board());
         Assert.Equal(GameState.Playing, ((GameManager)host.Manager).State);
+    }
+
+    [Fact]
+    public void ButtonsUnderTheRaisedAirWallAreNotTaken()
+    {
+        Play.NewPlayer();
+        Host host = Play.Game(3);
+        Play.Moves(host, "DL");
+
+        Assert.Equal(new List<string> { "click UndoButton: not taken" }, host.Click("UndoButton"));
+        Assert.Equal(GameState.Clear, ((GameManager)host.Manager).State);
     }
 
     [Fact]
