@@ -228,7 +228,9 @@ public class CoverManager : MonoBehaviour
             }
 
             // Generation uses blueprint 1 on the row already changed by the first move. Cells that
-            // already match keep their objects.
+            // already match keep their objects. The count is set first, as in GenerateAndRunCoroutine,
+            // so the wait below lasts until the whole row is generated.
+            notGenerateTileCount = allTiles.Length;
             StartCoroutine(GenerateTilesAndTileObjectsCoroutine(1));
 
             while (notGenerateTileCount > 0)

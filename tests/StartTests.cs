@@ -21,6 +21,20 @@ public class StartTests
         Assert.Equal(new[] { "sound Merge", "sound Eliminate", "ad banner", "sound Theme" },
                      report.FindAll(line => line == "sound Merge" || line == "sound Eliminate" || line.StartsWith("ad") || line == "sound Theme"));
         Assert.False(PublicInfo.FirstLoadCover);
+
+        // Tiles that take longer to appear than the pause before the second move: the move still
+        // waits for the whole row, so the row clears.
+        PublicInfo.FirstLoadCover = true;
+        EngineLoop.Reset();
+        cover = Scenes.BuildCoverScene();
+        cover.waitBetweenGenerateTile = 1f;
+        EngineLoop.Load();
+        while (EngineLoop.Busy && Time.time < Host.MaxSecondsPerCommand)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.Equal(GameState.Clear, cover.State);
+        Assert.False(PublicInfo.FirstLoadCover);
     }
 
     [Fact]
