@@ -1594,15 +1594,15 @@ public class CoverManager : MonoBehaviour
     {
         if (endPosition[i] != null)
         {
-            float speedCorrectionFactor = (0);
+            float speedCorrectionFactor = 0f;
 
             tileMoveAnimationCoroutineRunningCount++;
 
-            while (((allMovableTileObjects[i].transform.position - endPosition[i].position).magnitude) > distBetweenStartAndTarget)
+            while ((allMovableTileObjects[i].transform.position - endPosition[i].position).magnitude > distBetweenStartAndTarget)
             {
                 float deltaDistance = (allMovableTileObjects[i].transform.position - endPosition[i].position).magnitude;
 
-                allMovableTileObjects[i].transform.position = Vector2.Lerp(allMovableTileObjects[i].transform.position, endPosition[i].position, moveFraction + (speedCorrectionFactor));
+                allMovableTileObjects[i].transform.position = Vector2.Lerp(allMovableTileObjects[i].transform.position, endPosition[i].position, moveFraction + speedCorrectionFactor);
 
                 speedCorrectionFactor += 0.01f;
 

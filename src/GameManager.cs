@@ -184,12 +184,12 @@ public class GameManager : MonoBehaviour
 
         // Store each button's design-time colour before anything disables it, because disabling
         // overwrites the colour.
-        enableHintNextStepButtonColor = (Color32)hintNextStepButtonObject.GetComponentInChildren<Image>().color;
-        enableRunButtonColor = (Color32)runButtonObject.GetComponentInChildren<Image>().color;
-        enableUndoButtonColor = (Color32)undoButtonObject.GetComponentInChildren<Image>().color;
-        enableRestartButtonColor = (Color32)restartButtonObject.GetComponentInChildren<Image>().color;
-        enableRunButtonOnPopUI_Color = (Color32)runButtonObjectOnPopUI.GetComponentInChildren<Image>().color;
-        enableNextLevelButtonOnPopUI_Color = (Color32)nextLevelButtonObjectOnPopUI.GetComponentInChildren<Image>().color;
+        enableHintNextStepButtonColor = hintNextStepButtonObject.GetComponentInChildren<Image>().color;
+        enableRunButtonColor = runButtonObject.GetComponentInChildren<Image>().color;
+        enableUndoButtonColor = undoButtonObject.GetComponentInChildren<Image>().color;
+        enableRestartButtonColor = restartButtonObject.GetComponentInChildren<Image>().color;
+        enableRunButtonOnPopUI_Color = runButtonObjectOnPopUI.GetComponentInChildren<Image>().color;
+        enableNextLevelButtonOnPopUI_Color = nextLevelButtonObjectOnPopUI.GetComponentInChildren<Image>().color;
 
         airPanelImage = airWallPanel.GetComponent<Image>();
         hintPointsNumberText = GameObject.Find("HintPointsNumberText").GetComponent<Text>();
@@ -2911,8 +2911,8 @@ public class GameManager : MonoBehaviour
             {
                 float deltaDistance = (allMovableTileObjects[i, j].transform.position - endPosition[i, j].position).magnitude;
 
-                allMovableTileObjects[i, j].transform.position = Vector2.Lerp((Vector2)allMovableTileObjects[i, j].transform.position,
-                                                                                (Vector2)endPosition[i, j].position, (moveFraction + speedCorrectionFactor));
+                allMovableTileObjects[i, j].transform.position = Vector2.Lerp(allMovableTileObjects[i, j].transform.position,
+                                                                                endPosition[i, j].position, moveFraction + speedCorrectionFactor);
                 speedCorrectionFactor += 0.01f;
 
                 // Once inside distBetweenStartAndTarget, snap to the end and leave without

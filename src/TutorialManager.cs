@@ -152,10 +152,10 @@ public class TutorialManager : MonoBehaviour
         State = GameState.Initializing;
 
         // The tutorial-begin event is sent once per install, guarded by a PlayerPrefs flag.
-        if (PlayerPrefs.GetInt(string.Format("FirstLoadTutorial")) == 0)
+        if (PlayerPrefs.GetInt("FirstLoadTutorial") == 0)
         {
             FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventTutorialBegin);
-            PlayerPrefs.SetInt(string.Format("FirstLoadTutorial"), 1);
+            PlayerPrefs.SetInt("FirstLoadTutorial", 1);
         }
 
         if (PlayerPrefs.GetInt("AudioListenerVolume") == 1)
@@ -180,8 +180,8 @@ public class TutorialManager : MonoBehaviour
         animToolsTutorial.Play("OutIdle");
 
         board.alpha = 0f;
-        tutorialTitleLocalizedText.PhraseName = string.Format("TutorialTitle_" + Tutorial.tutorial.Id);
-        tutorialDescriptionLocalizedText.PhraseName = string.Format("TutorialDescription_" + Tutorial.tutorial.Id);
+        tutorialTitleLocalizedText.PhraseName = "TutorialTitle_" + Tutorial.tutorial.Id;
+        tutorialDescriptionLocalizedText.PhraseName = "TutorialDescription_" + Tutorial.tutorial.Id;
 
         ResizeText();
         InitializeAllTiles();
@@ -383,8 +383,8 @@ public class TutorialManager : MonoBehaviour
             {
                 nextPageButton.SetActive(false);
             }
-            tutorialTitleLocalizedText.PhraseName = string.Format("TutorialTitle_" + Tutorial.tutorial.Id);
-            tutorialDescriptionLocalizedText.PhraseName = string.Format("TutorialDescription_" + Tutorial.tutorial.Id);
+            tutorialTitleLocalizedText.PhraseName = "TutorialTitle_" + Tutorial.tutorial.Id;
+            tutorialDescriptionLocalizedText.PhraseName = "TutorialDescription_" + Tutorial.tutorial.Id;
             // Page 10 is the goal panel with no board. The panel swaps without regenerating, and
             // the early return skips GenerateAndRunCoroutineWithDestroy.
             if (Tutorial.tutorial.Id == 10)
@@ -423,8 +423,8 @@ public class TutorialManager : MonoBehaviour
             {
                 nextPageButton.SetActive(false);
             }
-            tutorialTitleLocalizedText.PhraseName = string.Format("TutorialTitle_" + Tutorial.tutorial.Id);
-            tutorialDescriptionLocalizedText.PhraseName = string.Format("TutorialDescription_" + Tutorial.tutorial.Id);
+            tutorialTitleLocalizedText.PhraseName = "TutorialTitle_" + Tutorial.tutorial.Id;
+            tutorialDescriptionLocalizedText.PhraseName = "TutorialDescription_" + Tutorial.tutorial.Id;
             // Entering page 10 blocks swipes, because the board is hidden and must not react.
             if (Tutorial.tutorial.Id == 10)
             {
@@ -439,10 +439,10 @@ public class TutorialManager : MonoBehaviour
                 animToolsTutorial.Play("SwipeInFromRight");
                 // The tutorial-complete event is sent once per install, the first time page 11 is
                 // reached.
-                if (PlayerPrefs.GetInt(string.Format("FirstFinishTutorial")) == 0)
+                if (PlayerPrefs.GetInt("FirstFinishTutorial") == 0)
                 {
                     FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventTutorialComplete);
-                    PlayerPrefs.SetInt(string.Format("FirstFinishTutorial"), 1);
+                    PlayerPrefs.SetInt("FirstFinishTutorial", 1);
                 }
                 return;
             }
