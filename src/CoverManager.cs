@@ -788,12 +788,12 @@ public class CoverManager : MonoBehaviour
 
     GameObject GenerateTileObject(Tile tile, GameObject parent)
     {
-        GameObject _go = TileObjectPool.instance.TakeFromPool(parent.transform);
-        _go.transform.position = tile.transform.position;
-        (_go.transform as RectTransform).sizeDelta = (tile.transform as RectTransform).sizeDelta;
-        prefabTileImage = _go.GetComponent<Image>();
-        prefabMarkedCellImage = _go.transform.Find("MarkedCell").GetComponent<Image>();
-        prefabStateMark = _go.transform.Find("MarkedCell/StateMark").GetComponent<Image>();
+        GameObject go = TileObjectPool.instance.TakeFromPool(parent.transform);
+        go.transform.position = tile.transform.position;
+        (go.transform as RectTransform).sizeDelta = (tile.transform as RectTransform).sizeDelta;
+        prefabTileImage = go.GetComponent<Image>();
+        prefabMarkedCellImage = go.transform.Find("MarkedCell").GetComponent<Image>();
+        prefabStateMark = go.transform.Find("MarkedCell/StateMark").GetComponent<Image>();
         prefabTileImage.sprite = tile.TileImage.sprite;
         prefabTileImage.color = tile.TileImage.color;
         prefabMarkedCellImage.sprite = tile.MarkedCellImage.sprite;
@@ -801,7 +801,7 @@ public class CoverManager : MonoBehaviour
         prefabStateMark.sprite = tile.StateMark.sprite;
         prefabStateMark.color = tile.StateMark.color;
 
-        return _go;
+        return go;
     }
 
     GameObject UpdateTileObject(GameObject go, Tile[] tile, int i)
@@ -1162,16 +1162,16 @@ public class CoverManager : MonoBehaviour
 
     bool MovableTileIsZero()
     {
-        int getMovableTileByTotal = 0;
+        int movableTileCount = 0;
         for (int i = 0; i < 6; i++)
         {
             if (TileNumberIsMovable(allTiles, i))
             {
-                getMovableTileByTotal++;
+                movableTileCount++;
             }
         }
 
-        if (getMovableTileByTotal == 0)
+        if (movableTileCount == 0)
         {
             return true;
         }
@@ -1404,8 +1404,8 @@ public class CoverManager : MonoBehaviour
                 {
                     if (allMovableTileObjects[i] != null && allMovableTileObjects[j] != null)
                     {
-                        Vector3 subtract = allMovableTileObjects[i].transform.position - allMovableTileObjects[j].transform.position;
-                        if (subtract.magnitude < distBetweenStartAndTarget)
+                        Vector3 delta = allMovableTileObjects[i].transform.position - allMovableTileObjects[j].transform.position;
+                        if (delta.magnitude < distBetweenStartAndTarget)
                         {
                             TileObjectPool.instance.BackToPool(allMovableTileObjects[i]);
                             allMovableTileObjects[i] = null;
@@ -1458,8 +1458,8 @@ public class CoverManager : MonoBehaviour
                 {
                     if (allMovableTileObjects[i] != null && allMovableTileObjects[j] != null)
                     {
-                        Vector3 subtract = allMovableTileObjects[i].transform.position - allMovableTileObjects[j].transform.position;
-                        if (subtract.magnitude < distBetweenStartAndTarget)
+                        Vector3 delta = allMovableTileObjects[i].transform.position - allMovableTileObjects[j].transform.position;
+                        if (delta.magnitude < distBetweenStartAndTarget)
                         {
                             TileObjectPool.instance.BackToPool(allMovableTileObjects[i]);
                             allMovableTileObjects[i] = null;

@@ -2242,8 +2242,8 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Slides every tile in one column one cell toward index 0, in a single pass from index 0
-    /// downward. n counts how many cells the tile at i has already been pulled up in this pass, so
-    /// that i + n gives its original row in allMovableTileObjects. When a tile moves into a cell
+    /// downward. j counts how many cells the tile at i has already been pulled up in this pass, so
+    /// that i + j gives its original row in allMovableTileObjects. When a tile moves into a cell
     /// whose upper neighbour is still free, or could merge with it, the loop steps i back by two so
     /// the same tile is pulled again. Its object is only cached once it stops. A cell can take a
     /// tile if it is 0, -9, -13 or -5. The tile below must be movable and must not carry a tag for
@@ -2251,24 +2251,24 @@ public class GameManager : MonoBehaviour
     /// </summary>
     void MakeColumnMoveUp(Tile[] LineOfTiles, int index)
     {
-        int n = 0;
+        int j = 0;
 
         for (int i = 0; i < LineOfTiles.Length - 1; i++)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -5) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "▲"))
             {
                 MoveTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
                 if (i == 0)
                 {
-                    // At the top edge the tile cannot go further. allMovableTileObjects[i + n] is
-                    // the object that started n rows below, so the cache maps the new cell to the
+                    // At the top edge the tile cannot go further. allMovableTileObjects[i + j] is
+                    // the object that started j rows below, so the cache maps the new cell to the
                     // moved object.
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + n, index];
-                    n = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
+                    j = 0;
                 }
                 else
                 {
@@ -2277,17 +2277,17 @@ public class GameManager : MonoBehaviour
                         if (LineOfTiles[i].tag != "Static Tile" && LineOfTiles[i].tag != "Stop Point" && TileTagIfHaveOneWayIsThat(LineOfTiles, i - 1, "▲"))
                         {
                             // i -= 2 plus the loop's i++ goes back one row, so the tile just moved
-                            // is tested again against the cell above it. n is kept, so the cache
+                            // is tested again against the cell above it. j is kept, so the cache
                             // entry still points at the tile's starting row.
                             i -= 2;
                             continue;
                         }
                     }
 
-                    // The tile has stopped here after n steps. Record the object that started n
-                    // rows lower as the occupant of row i, then reset n for the next tile.
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + n, index];
-                    n = 0;
+                    // The tile has stopped here after j steps. Record the object that started j
+                    // rows lower as the occupant of row i, then reset j for the next tile.
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "▲") &&
@@ -2296,24 +2296,24 @@ public class GameManager : MonoBehaviour
                 // Two adjacent 1 tiles merge into one 2 in the upper cell. The upper one must not
                 // carry a tag for another direction, and the lower one must be allowed to move up.
                 MergeTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
-                // After a merge n is always at least 1, so this branch always runs. Its second
-                // assignment overwrites the first, and the cached object is the one from n rows
+                // After a merge j is always at least 1, so this branch always runs. Its second
+                // assignment overwrites the first, and the cached object is the one from j rows
                 // lower.
-                if (n == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i, index];
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + n, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + n, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
                 }
 
-                n = 0;
+                j = 0;
             }
             else
             {
@@ -2342,21 +2342,21 @@ public class GameManager : MonoBehaviour
     /// </summary>
     void MakeRowMoveLeft(Tile[] LineOfTiles, int index)
     {
-        int n = 0;
+        int j = 0;
 
         for (int i = 0; i < LineOfTiles.Length - 1; i++)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -7) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "◄"))
             {
                 MoveTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
                 if (i == 0)
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + n];
-                    n = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
+                    j = 0;
                 }
                 else
                 {
@@ -2369,29 +2369,29 @@ public class GameManager : MonoBehaviour
                         }
                     }
 
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + n];
-                    n = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "◄") &&
                 LineOfTiles[i + 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "◄"))
             {
                 MergeTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
-                if (n == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i];
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + n];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + n];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
                 }
 
-                n = 0;
+                j = 0;
             }
             else
             {
@@ -2410,26 +2410,26 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// The column version moving toward the last index. It walks from the bottom cell up, uses -6
-    /// and "▼", and i - n finds the tile's starting row. On a re-check, i += 2 plus the loop's i--
+    /// and "▼", and i - j finds the tile's starting row. On a re-check, i += 2 plus the loop's i--
     /// moves one row back down.
     /// </summary>
     void MakeColumnMoveDown(Tile[] LineOfTiles, int index)
     {
-        int n = 0;
+        int j = 0;
 
         for (int i = LineOfTiles.Length - 1; i > 0; i--)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -6) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "▼"))
             {
                 MoveTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
                 if (i == LineOfTiles.Length - 1)
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - n, index];
-                    n = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
+                    j = 0;
                 }
                 else
                 {
@@ -2442,29 +2442,29 @@ public class GameManager : MonoBehaviour
                         }
                     }
 
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - n, index];
-                    n = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "▼") &&
                 LineOfTiles[i - 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "▼"))
             {
                 MergeTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
-                if (n == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i, index];
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - n, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - n, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
                 }
 
-                n = 0;
+                j = 0;
             }
             else
             {
@@ -2485,25 +2485,25 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// The row version moving toward the last column. It uses -8 and "►", walks from the right end,
-    /// and uses i - n for the starting column.
+    /// and uses i - j for the starting column.
     /// </summary>
     void MakeRowMoveRight(Tile[] LineOfTiles, int index)
     {
-        int n = 0;
+        int j = 0;
 
         for (int i = LineOfTiles.Length - 1; i > 0; i--)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -8) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "►"))
             {
                 MoveTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
                 if (i == LineOfTiles.Length - 1)
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - n];
-                    n = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
+                    j = 0;
                 }
                 else
                 {
@@ -2516,29 +2516,29 @@ public class GameManager : MonoBehaviour
                         }
                     }
 
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - n];
-                    n = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "►") &&
                 LineOfTiles[i - 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "►"))
             {
                 MergeTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, n);
+                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                n++;
+                j++;
 
-                if (n == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i];
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - n];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - n];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
                 }
 
-                n = 0;
+                j = 0;
             }
             else
             {

@@ -694,26 +694,26 @@ public class TutorialManager : MonoBehaviour
 
         for (int i = 0; i < numberList.Count; i++)
         {
-            int ind = numberList[i];
-            tileListInBoard[ind].Number = numberListInBluePrint[ind];
+            int index = numberList[i];
+            tileListInBoard[index].Number = numberListInBluePrint[index];
 
-            if (tileListInBoard[ind].Number != 0)
+            if (tileListInBoard[index].Number != 0)
             {
                 // Static codes -5..-10 and -13 get fixed visuals, only on a full reset. On a
                 // restart those visuals already exist and the cell only gets its Number back.
-                if (IsResetAll && ((tileListInBoard[ind].Number <= -5 && tileListInBoard[ind].Number >= -10) || tileListInBoard[ind].Number == -13))
+                if (IsResetAll && ((tileListInBoard[index].Number <= -5 && tileListInBoard[index].Number >= -10) || tileListInBoard[index].Number == -13))
                 {
-                    allFixedTileObjects[tileListInBoard[ind].indRow, tileListInBoard[ind].indCol] = GenerateTileObject(tileListInBoard[ind], fixedTileObjects);
-                    allFixedTileObjects[tileListInBoard[ind].indRow, tileListInBoard[ind].indCol].GetComponent<Animator>().Play("Appear");
+                    allFixedTileObjects[tileListInBoard[index].indRow, tileListInBoard[index].indCol] = GenerateTileObject(tileListInBoard[index], fixedTileObjects);
+                    allFixedTileObjects[tileListInBoard[index].indRow, tileListInBoard[index].indCol].GetComponent<Animator>().Play("Appear");
                     if ((notGenerateTileCount % 2) == 0)
                     {
                         yield return new WaitForSeconds(waitBetweenGenerateTile);
                     }
                 }
-                else if ((tileListInBoard[ind].Number >= -4 && tileListInBoard[ind].Number != 0) || tileListInBoard[ind].Number == -11 || tileListInBoard[ind].Number == -12)
+                else if ((tileListInBoard[index].Number >= -4 && tileListInBoard[index].Number != 0) || tileListInBoard[index].Number == -11 || tileListInBoard[index].Number == -12)
                 {
-                    allMovableTileObjects[tileListInBoard[ind].indRow, tileListInBoard[ind].indCol] = GenerateTileObject(tileListInBoard[ind], movableTileObjects);
-                    allMovableTileObjects[tileListInBoard[ind].indRow, tileListInBoard[ind].indCol].GetComponent<Animator>().Play("Appear");
+                    allMovableTileObjects[tileListInBoard[index].indRow, tileListInBoard[index].indCol] = GenerateTileObject(tileListInBoard[index], movableTileObjects);
+                    allMovableTileObjects[tileListInBoard[index].indRow, tileListInBoard[index].indCol].GetComponent<Animator>().Play("Appear");
                     if ((notGenerateTileCount % 2) == 0)
                     {
                         yield return new WaitForSeconds(waitBetweenGenerateTile);
@@ -1201,27 +1201,27 @@ public class TutorialManager : MonoBehaviour
 
     /// <summary>
     /// One pass from the top. When a tile steps up and the cell above can also take it, i -= 2 with
-    /// the loop's i++ re-examines one cell higher, so a tile keeps sliding until blocked. counter
+    /// the loop's i++ re-examines one cell higher, so a tile keeps sliding until blocked. j
     /// tracks its steps so its object is read from the row it started on.
     /// </summary>
     private void MakeColumnMoveUp(Tile[] LineOfTiles, int index)
     {
-        int counter = 0;
+        int j = 0;
         for (int i = 0; i < LineOfTiles.Length - 1; i++)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -5) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "▲"))
             {
                 MoveTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                counter++;
+                j++;
 
-                // At the edge the tile cannot move further. Its object comes from i + counter, for
+                // At the edge the tile cannot move further. Its object comes from i + j, for
                 // example row 3 when it moved three steps to row 0.
                 if (i == 0)
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + counter, index];
-                    counter = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
+                    j = 0;
                 }
                 else
                 {
@@ -1236,28 +1236,28 @@ public class TutorialManager : MonoBehaviour
                             continue;
                         }
                     }
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + counter, index];
-                    counter = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "▲") && LineOfTiles[i + 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "▲"))
             {
                 MergeTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfUpMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
                 PublicInfo.WillResetTutorialTiles = true;
-                counter++;
+                j++;
 
-                if (counter == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i, index];
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + counter, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + counter, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i + j, index];
                 }
-                counter = 0;
+                j = 0;
             }
             else
             {
@@ -1280,20 +1280,20 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     private void MakeRowMoveLeft(Tile[] LineOfTiles, int index)
     {
-        int counter = 0;
+        int j = 0;
         for (int i = 0; i < LineOfTiles.Length - 1; i++)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -7) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "◄"))
             {
                 MoveTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                counter++;
+                j++;
 
                 if (i == 0)
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + counter];
-                    counter = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
+                    j = 0;
                 }
                 else
                 {
@@ -1305,28 +1305,28 @@ public class TutorialManager : MonoBehaviour
                             continue;
                         }
                     }
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + counter];
-                    counter = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "◄") && LineOfTiles[i + 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i + 1, "◄"))
             {
                 MergeTileFromTo(LineOfTiles, i + 1, i);
-                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfLeftMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
                 PublicInfo.WillResetTutorialTiles = true;
-                counter++;
+                j++;
 
-                if (counter == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i];
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + counter];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + counter];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i + j];
                 }
-                counter = 0;
+                j = 0;
             }
             else
             {
@@ -1348,20 +1348,20 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     private void MakeColumnMoveDown(Tile[] LineOfTiles, int index)
     {
-        int counter = 0;
+        int j = 0;
         for (int i = LineOfTiles.Length - 1; i > 0; i--)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -6) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "▼"))
             {
                 MoveTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
-                counter++;
+                j++;
 
                 if (i == LineOfTiles.Length - 1)
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - counter, index];
-                    counter = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
+                    j = 0;
                 }
                 else
                 {
@@ -1373,28 +1373,28 @@ public class TutorialManager : MonoBehaviour
                             continue;
                         }
                     }
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - counter, index];
-                    counter = 0;
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "▼") && LineOfTiles[i - 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "▼"))
             {
                 MergeTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfDownMoveColumn(LineOfTiles, index, i, j);
                 moveMade = true;
                 PublicInfo.WillResetTutorialTiles = true;
-                counter++;
+                j++;
 
-                if (counter == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i, index];
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - counter, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - counter, index];
+                    cacheAllMovableTileObjects[i, index] = allMovableTileObjects[i - j, index];
                 }
-                counter = 0;
+                j = 0;
             }
             else
             {
@@ -1417,20 +1417,20 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     private void MakeRowMoveRight(Tile[] LineOfTiles, int index)
     {
-        int counter = 0;
+        int j = 0;
         for (int i = LineOfTiles.Length - 1; i > 0; i--)
         {
             if (TileOrOneWayTileIsReplaceable(LineOfTiles, i, -8) && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "►"))
             {
                 MoveTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
-                counter++;
+                j++;
 
                 if (i == LineOfTiles.Length - 1)
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - counter];
-                    counter = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
+                    j = 0;
                 }
                 else
                 {
@@ -1442,28 +1442,28 @@ public class TutorialManager : MonoBehaviour
                             continue;
                         }
                     }
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - counter];
-                    counter = 0;
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
+                    j = 0;
                 }
             }
             else if (LineOfTiles[i].Number == 1 && TileTagIfHaveOneWayIsThat(LineOfTiles, i, "►") && LineOfTiles[i - 1].Number == 1 && TileIsMovableAndTagIsItSelfOrOneWay(LineOfTiles, i - 1, "►"))
             {
                 MergeTileFromTo(LineOfTiles, i - 1, i);
-                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, counter);
+                UpdateStartEndPositionOfRightMoveRow(LineOfTiles, index, i, j);
                 moveMade = true;
                 PublicInfo.WillResetTutorialTiles = true;
-                counter++;
+                j++;
 
-                if (counter == 1)
+                if (j == 1)
                 {
                     cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i];
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - counter];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
                 }
                 else
                 {
-                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - counter];
+                    cacheAllMovableTileObjects[index, i] = allMovableTileObjects[index, i - j];
                 }
-                counter = 0;
+                j = 0;
             }
             else
             {
