@@ -94,7 +94,7 @@ public class CoverManager : MonoBehaviour
     Text priceOf100HintPointsText;
     Text priceOfExtraLevel_01_Text;
     Text receiveMessageText;
-    Text rurchaseExtraLevel_01_DescriptionText;
+    Text purchaseExtraLevel_01_DescriptionText;
 
     Animator animPanel;
     Animator animTitleText;
@@ -136,7 +136,7 @@ public class CoverManager : MonoBehaviour
         priceOf100HintPointsText = GameObject.Find("PriceOf100HintPointsText").GetComponent<Text>();
         priceOfExtraLevel_01_Text = GameObject.Find("PriceOfExtraLevel_01_Text").GetComponent<Text>();
         receiveMessageText = GameObject.Find("ReceiveMessageText").GetComponent<Text>();
-        rurchaseExtraLevel_01_DescriptionText = GameObject.Find("PurchaseExtraLevel_01_Panel/DescriptionText").GetComponent<Text>();
+        purchaseExtraLevel_01_DescriptionText = GameObject.Find("PurchaseExtraLevel_01_Panel/DescriptionText").GetComponent<Text>();
 
         animPanel = GameObject.Find("Panel").GetComponent<Animator>();
         animTitleText = GameObject.Find("TitleText").GetComponent<Animator>();
@@ -387,19 +387,19 @@ public class CoverManager : MonoBehaviour
         }
     }
 
-    public void BuyHintPointsButtonHandler(int num)
+    public void BuyHintPointsButtonHandler(int hintPoints)
     {
         AudioManager.Instance.PlaySound("Click");
         animReceivePanel.Play("OutIdle");
         // Stops every coroutine on this object, including any running blur or panel animation,
         // before starting the purchase wait.
         StopAllCoroutines();
-        StartCoroutine(BuyAndGetHintPointsCoroutine(num));
+        StartCoroutine(BuyAndGetHintPointsCoroutine(hintPoints));
     }
 
-    IEnumerator BuyAndGetHintPointsCoroutine(int num)
+    IEnumerator BuyAndGetHintPointsCoroutine(int hintPoints)
     {
-        switch (num)
+        switch (hintPoints)
         {
             case 20:
                 IAPManager.Instance.Buy20HintPoints();
@@ -426,7 +426,7 @@ public class CoverManager : MonoBehaviour
         if (PublicInfo.SuccessPurchase == true)
         {
             playerHintPointsText.text = string.Format(LeanLocalization.GetTranslationText("PlayerHintPointsText"), PlayerHintPoints.PlayerHintPointsNumber);
-            receiveMessageText.text = string.Format(LeanLocalization.GetTranslationText("ReceiveMessageText"), num);
+            receiveMessageText.text = string.Format(LeanLocalization.GetTranslationText("ReceiveMessageText"), hintPoints);
             animReceivePanel.Play("ShowMessage");
         }
     }
@@ -518,7 +518,7 @@ public class CoverManager : MonoBehaviour
     /// Waits for the outgoing panel to reach OutIdle before moving the title and stats. Leaving the
     /// main panel hides the stats and lowers the title; returning shows them and raises it.
     /// </summary>
-    IEnumerator SwitchPanelCoroutine(Animator outAnim, Animator InAnim)
+    IEnumerator SwitchPanelCoroutine(Animator outAnim, Animator inAnim)
     {
         outAnim.Play("SwipeOutToRight");
         while (!outAnim.GetCurrentAnimatorStateInfo(0).IsName("OutIdle"))
@@ -539,7 +539,7 @@ public class CoverManager : MonoBehaviour
             animTitleText.Play("MoveUp");
         }
 
-        InAnim.Play("SwipeInFromRight");
+        inAnim.Play("SwipeInFromRight");
     }
 
     public void SwicthToLanguagePanelButtonHandler()
@@ -691,11 +691,11 @@ public class CoverManager : MonoBehaviour
         if (LeanLocalization.CurrentLanguage == "English" ||
             LeanLocalization.CurrentLanguage == "German")
         {
-            rurchaseExtraLevel_01_DescriptionText.resizeTextForBestFit = true;
+            purchaseExtraLevel_01_DescriptionText.resizeTextForBestFit = true;
         }
         else
         {
-            rurchaseExtraLevel_01_DescriptionText.resizeTextForBestFit = false;
+            purchaseExtraLevel_01_DescriptionText.resizeTextForBestFit = false;
         }
 
         try
@@ -1217,9 +1217,9 @@ public class CoverManager : MonoBehaviour
     /// -9 cells, and the given direction's one-way number, count as free space for an incoming
     /// tile, just like an empty cell.
     /// </summary>
-    bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNmuber)
+    bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNumber)
     {
-        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNmuber)
+        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNumber)
         {
             return true;
         }

@@ -551,7 +551,7 @@ public class GameManager : MonoBehaviour
                 // Reads the second-to-last snapshot. The last one is removed afterwards, so this
                 // order must stay.
                 PasteRecordToAlltiles();
-                GenerateMovableTileObejectFromAllTile();
+                GenerateMovableTileObjectFromAllTile();
                 PlayStateMarkAnimationOnOneWayTile();
                 TilesNumberRecordList.RemoveAt(TilesNumberRecordList.Count - 1);
                 StepCounter.Instance.StepCount--;
@@ -1121,21 +1121,21 @@ public class GameManager : MonoBehaviour
     /// StopAllCoroutines also ends any blur or panel coroutines still running before the purchase
     /// flow starts.
     /// </summary>
-    public void BuyHintPointsButtonHandler(int num)
+    public void BuyHintPointsButtonHandler(int hintPoints)
     {
         AudioManager.Instance.PlaySound("Click");
         animReceivePanel.Play("OutIdle");
         StopAllCoroutines();
-        StartCoroutine(BuyAndGetHintPointsCoroutine(num));
+        StartCoroutine(BuyAndGetHintPointsCoroutine(hintPoints));
     }
 
     /// <summary>
     /// Only 20, 50 or 100 start a purchase. Any other value just waits on the current IsOnBuying
     /// flag.
     /// </summary>
-    IEnumerator BuyAndGetHintPointsCoroutine(int num)
+    IEnumerator BuyAndGetHintPointsCoroutine(int hintPoints)
     {
-        switch (num)
+        switch (hintPoints)
         {
             case 20:
                 IAPManager.Instance.Buy20HintPoints();
@@ -1160,7 +1160,7 @@ public class GameManager : MonoBehaviour
             playerHintPointsText.text = string.Format(LeanLocalization.GetTranslationText("PlayerHintPointsText"), PlayerHintPoints.PlayerHintPointsNumber);
             hintPointsNumberText.text = PlayerHintPoints.PlayerHintPointsNumber.ToString();
             // The message shows the pack size that was asked for, not the amount actually added.
-            receiveMessageText.text = string.Format(LeanLocalization.GetTranslationText("ReceiveMessageText"), num);
+            receiveMessageText.text = string.Format(LeanLocalization.GetTranslationText("ReceiveMessageText"), hintPoints);
             animReceivePanel.Play("ShowMessage");
         }
     }
@@ -1256,7 +1256,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    void GenerateMovableTileObejectFromAllTile()
+    void GenerateMovableTileObjectFromAllTile()
     {
         for (int i = 0; i < 6; i++)
         {
@@ -2231,9 +2231,9 @@ public class GameManager : MonoBehaviour
     /// A cell can take an incoming tile when it is empty (0), holds -9 or -13, or holds the one-way
     /// number that matches the move direction.
     /// </summary>
-    bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNmuber)
+    bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNumber)
     {
-        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNmuber || LineOfTiles[i].Number == -13)
+        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNumber || LineOfTiles[i].Number == -13)
         {
             return true;
         }

@@ -541,7 +541,7 @@ public class TutorialManager : MonoBehaviour
         return go;
     }
 
-    private void GenerateMovableTileObejectFromAllTile()
+    private void GenerateMovableTileObjectFromAllTile()
     {
         for (int i = 0; i < 6; i++)
         {
@@ -1190,9 +1190,9 @@ public class TutorialManager : MonoBehaviour
     /// A cell can receive a tile if it is empty, holds -9 or -13, or holds the one-way code that
     /// matches the move (-5 up, -6 down, -7 left, -8 right).
     /// </summary>
-    private bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNmuber)
+    private bool TileOrOneWayTileIsReplaceable(Tile[] LineOfTiles, int i, int oneWayNumber)
     {
-        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNmuber || LineOfTiles[i].Number == -13)
+        if (LineOfTiles[i].Number == 0 || LineOfTiles[i].Number == -9 || LineOfTiles[i].Number == oneWayNumber || LineOfTiles[i].Number == -13)
         {
             return true;
         }
